@@ -3,6 +3,7 @@ namespace Patcher
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
+    using System.Configuration;
     using System.Diagnostics;
     using System.Drawing;
     using System.Globalization;
@@ -32,13 +33,13 @@ namespace Patcher
         private bool aktualizuj;
         private WebBrowser browser;
         private Panel browserPanel;
-        public string fallback = "http://patcher.example/";
+        public string fallback = ConfigurationManager.AppSettings["fallback"] ?? "http://patcher.example/";
         public string patchdir = @"RebornPatch\";
         private IWebProxy proxy;
         private ToolStripStatusLabel lblDownPrg;
         private ToolStripStatusLabel lblStatus;
         private ProgressBar progBar;
-        public string root = "https://patcher.example/";
+        public string root = ConfigurationManager.AppSettings["root"] ?? "https://patcher.example/";
         private byte[] settings = new byte[6];
         private StatusStrip statusBar;
         private formSettings setForm;
@@ -1519,7 +1520,7 @@ namespace Patcher
                 this.lblStatus.Text = "";
                 try
                 {
-                    Directory.SetCurrentDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
+                    Directory.SetCurrentDirectory(Path.GetDirectoryName(Application.ExecutablePath));
                 }
                 catch (Exception exception)
                 {

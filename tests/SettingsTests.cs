@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+using static Patcher.Tests.PatcherRun;
+
+namespace Patcher.Tests
+{
+    public class SettingsTests
+    {
+        [Fact]
+        public void SavesTheSettingsAndPatchesTheGame()
+        {
+            NewGame();
+            File.WriteAllBytes("rebpatch.inf", BitConverter.GetBytes(5));
+            formPatcher patcher = NewPatcher();
+            byte[] settings = new byte[6];
+            Save(new formSettings(patcher, settings), "rbEffGW", "rbHkcu", "rbAntishakeOn");
+            Assert.Equal(new byte[] { 5, 0, 0, 0, 2, 0, 0, 1, 1, 0 }, File.ReadAllBytes("rebpatch.inf"));
+            Assert.Contains("C2-0C-00-90-D9-59-04", Bytes("reexe.exe"));
+            Assert.Contains("68-01-00-00-80", Bytes("reexe.exe"));
+            Assert.Contains("68-01-00-00-80", Bytes("setup.exe"));
+            Assert.Equal("Nastavení bylo uloženo.", Status(patcher));
+            Assert.True(((RadioButton) new formSettings(patcher, settings).Controls.Find("rbHkcu", true)[0]).Checked);
+        }
+
+        [Fact]
+        public void SwitchesTheRegistryRootBackToHklm()
+        {
+            NewGame();
+            formPatcher patcher = NewPatcher();
+            Save(new formSettings(patcher, new byte[6]), "rbHkcu");
+            Save(new formSettings(patcher, new byte[] { 0, 0, 0, 1, 0, 0 }), "rbHklm");
+            Assert.Contains("68-02-00-00-80", Bytes("reexe.exe"));
+            Assert.Contains("68-02-00-00-80", Bytes("setup.exe"));
+            Assert.Equal(new byte[10], File.ReadAllBytes("rebpatch.inf"));
+        }
+
+        private static void Save(formSettings window, params string[] choices)
+        {
+            window.Show();
+            foreach (string choice in choices)
+            {
+                ((RadioButton) window.Controls.Find(choice, true)[0]).Checked = true;
+            }
+            ((Button) window.Controls["btnSave"]).PerformClick();
+            window.Close();
+        }
+
+        private static string Bytes(string file)
+        {
+            return BitConverter.ToString(File.ReadAllBytes(file));
+        }
+    }
+}
