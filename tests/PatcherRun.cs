@@ -19,7 +19,8 @@ namespace Patcher.Tests
     public static class PatcherRun
     {
         public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
-        public static readonly string Server = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "patcher-server-" + Guid.NewGuid())).FullName;
+        private static readonly string Folders = Path.Combine(Path.GetTempPath(), "patcher-tests");
+        public static readonly string Server;
         public static readonly string Url;
         private static readonly Process server;
         private static readonly List<Process> started = new List<Process>();
@@ -27,6 +28,11 @@ namespace Patcher.Tests
 
         static PatcherRun()
         {
+            if (Directory.Exists(Folders))
+            {
+                Directory.Delete(Folders, true);
+            }
+            Server = NewFolder();
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint) listener.LocalEndpoint).Port;
@@ -46,10 +52,15 @@ namespace Patcher.Tests
                 File.Delete(file);
             }
             Copy(Path.Combine(Stubs, "server"), Server);
-            string game = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "patcher-game-" + Guid.NewGuid())).FullName;
+            string game = NewFolder();
             Copy(Path.Combine(Stubs, "game"), game);
             Directory.SetCurrentDirectory(game);
             return game;
+        }
+
+        private static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Folders, Guid.NewGuid().ToString())).FullName;
         }
 
         public static formPatcher NewPatcher()
@@ -79,7 +90,7 @@ namespace Patcher.Tests
         }
 
         // Starts Patcher.exe from the game folder, set to the stand-in server, as the README's start command does.
-        public static Process Program(string game, string args = "")
+        public static Process Program(string game)
         {
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith("Patcher.exe")))
             {
@@ -87,7 +98,7 @@ namespace Patcher.Tests
             }
             string config = Path.Combine(game, "Patcher.exe.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8000/", Url));
-            return Start("mono", Path.Combine(game, "Patcher.exe") + " " + args);
+            return Start("mono", Path.Combine(game, "Patcher.exe"));
         }
 
         public static int Xdo(string args)

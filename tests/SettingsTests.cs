@@ -36,6 +36,21 @@ namespace Patcher.Tests
             Assert.Equal(new byte[10], File.ReadAllBytes("rebpatch.inf"));
         }
 
+        [Fact]
+        public void ARewrittenGameClientGetsTheSettingsAgain()
+        {
+            NewGame();
+            File.WriteAllBytes("rebpatch.inf", new byte[] { 0, 0, 0, 0, 0, 0, 0, 1, 1, 0 });
+            File.Copy("reexe.exe", Path.Combine(Server, "reexe.exe"));
+            File.Copy("setup.exe", Path.Combine(Server, "setup.exe"));
+            File.WriteAllText(Path.Combine(Server, "patch2.xml"), "<patch_definition version=\"2.21\"><patch number=\"1\" type=\"rewrite\" patch_file=\"reexe.exe\" file=\"reexe.exe\" /><patch number=\"2\" type=\"rewrite\" patch_file=\"setup.exe\" file=\"setup.exe\" /></patch_definition>");
+            PatchClient(NewPatcher());
+            Assert.Equal(2, PatchNumber());
+            Assert.Contains("C2-0C-00-90-D9-59-04", Bytes("reexe.exe"));
+            Assert.Contains("68-01-00-00-80", Bytes("reexe.exe"));
+            Assert.Contains("68-01-00-00-80", Bytes("setup.exe"));
+        }
+
         private static void Save(formSettings window, params string[] choices)
         {
             window.Show();
