@@ -1,6 +1,4 @@
 using System.IO;
-using System.Linq;
-using System.Text;
 using Xunit;
 using static Patcher.Tests.PatcherRun;
 

@@ -18,7 +18,7 @@ namespace Patcher.Tests
     // and xdotool answering its dialogs as a user would.
     public static class PatcherRun
     {
-        public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+        private static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
         private static readonly string Folders = Path.Combine(Path.GetTempPath(), "patcher-tests");
         public static readonly string Server;
         public static readonly string Url;
@@ -38,7 +38,7 @@ namespace Patcher.Tests
             int port = ((IPEndPoint) listener.LocalEndpoint).Port;
             listener.Stop();
             Url = "http://127.0.0.1:" + port + "/";
-            // The server ends when this process does and its standard input closes.
+            // The server ends when this process does and its standard input closes; the field keeps that input open.
             string python = "python3 -m http.server " + port + " --bind 127.0.0.1 --directory " + Server;
             server = Process.Start(new ProcessStartInfo("sh", "-c \"" + python + " & read line; kill $!\"") { UseShellExecute = false, RedirectStandardInput = true });
             WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } });
@@ -82,11 +82,13 @@ namespace Patcher.Tests
             StopAll();
         }
 
-        // Clicks OK in the dialog whose title matches, once it shows and again until it is gone.
+        // Clicks OK in the dialog whose title matches once it shows, and again until it is gone. The wait holds one
+        // connection to the X server (60 s at most): a flood of short connections makes the server turn some away,
+        // a starting program among them.
         public static Process Answer(string title)
         {
-            string dialog = "xdotool search --onlyvisible --name " + title;
-            return Start("sh", "-c \"until " + dialog + "; do sleep 0.2; done; while " + dialog + " search --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1; do sleep 0.3; done\"");
+            string click = " --onlyvisible --name " + title + " search --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1";
+            return Start("sh", "-c \"timeout 60 xdotool search --sync" + click + "; while xdotool search" + click + "; do sleep 0.3; done\"");
         }
 
         // Starts Patcher.exe from the game folder, set to the stand-in server, as the README's start command does.
@@ -136,6 +138,7 @@ namespace Patcher.Tests
                 try
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
                 catch (InvalidOperationException)
                 {
