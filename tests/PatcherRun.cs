@@ -83,12 +83,13 @@ namespace Patcher.Tests
         }
 
         // Clicks OK in the dialog whose title matches once it shows, and again until it is gone. The wait holds one
-        // connection to the X server (60 s at most): a flood of short connections makes the server turn some away,
-        // a starting program among them.
+        // connection to the X server (60 s at a time): a flood of short connections makes the server turn some away,
+        // a starting program among them, and the wait itself is tried again when turned away.
         public static Process Answer(string title)
         {
-            string click = " --onlyvisible --name " + title + " search --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1";
-            return Start("sh", "-c \"timeout 60 xdotool search --sync" + click + "; while xdotool search" + click + "; do sleep 0.3; done\"");
+            string dialog = " --onlyvisible --name " + title;
+            string click = "xdotool search" + dialog + " search --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1";
+            return Start("sh", "-c \"until timeout 60 xdotool search --sync" + dialog + "; do sleep 0.5; done; while xdotool search" + dialog + "; do " + click + "; sleep 0.3; done\"");
         }
 
         // Starts Patcher.exe from the game folder, set to the stand-in server, as the README's start command does.
@@ -145,6 +146,8 @@ namespace Patcher.Tests
                 }
             }
             started.Clear();
+            // Lets the X server finish with their connections: a program connecting meanwhile may be turned away.
+            Thread.Sleep(500);
         }
 
         private static Process Start(string file, string args)

@@ -73,6 +73,7 @@ namespace Patcher.Tests
             Process patcher = Program(game);
             Answer("zvukov").WaitForExit(10000);
             WaitFor(() => patcher.HasExited || (Xdo("search --onlyvisible --name \"^Reborn Patcher\" " + action) == 0 && patcher.WaitForExit(500)));
+            StopAll();
             return File.Exists("reexe.log") ? File.ReadAllText("reexe.log") : "";
         }
     }
