@@ -104,7 +104,10 @@ namespace Patcher
                     }
                     try
                     {
-                        this.PatchFile("custom.grf", "reborn.grf");
+                        if (this.PatchFile("custom.grf", "reborn.grf") > 0)
+                        {
+                            throw new Exception();
+                        }
                         File.SetLastWriteTime("custom.grf", DateTime.Now);
                     }
                     catch
@@ -620,7 +623,7 @@ namespace Patcher
                 }
                 this.UpdateProgress(100, 100);
                 src.Close();
-                this.browser.Navigate("https://patcher.example/index.php");
+                base.Invoke(new MethodInvoker(delegate { this.browser.Navigate("https://patcher.example/index.php"); }));
                 this.UpdateCkeck(this.aktualizuj);
                 if (num5 == 0)
                 {
@@ -730,7 +733,7 @@ namespace Patcher
                                     break;
                                 }
                                 case 3:
-                                    if (this.DownloadFile(info2.patch_file, this.patchdir + info2.patch_file) > 1)
+                                    if (this.DownloadFile(info2.patch_file, this.patchdir + info2.patch_file) > 0)
                                     {
                                         throw new Exception("Chyba při stahování souboru '" + info2.patch_file + "'");
                                     }
@@ -751,7 +754,10 @@ namespace Patcher
                                     }
                                     try
                                     {
-                                        this.PatchFile(this.patchdir + info2.patch_file, info2.dest_file);
+                                        if (this.PatchFile(this.patchdir + info2.patch_file, info2.dest_file) > 0)
+                                        {
+                                            throw new Exception();
+                                        }
                                     }
                                     catch
                                     {
@@ -762,7 +768,10 @@ namespace Patcher
                                 case 5:
                                     try
                                     {
-                                        this.RemoveFileDirectory(info2.dest_file, info2.patch_file);
+                                        if (this.RemoveFileDirectory(info2.dest_file, info2.patch_file) > 0)
+                                        {
+                                            throw new Exception();
+                                        }
                                     }
                                     catch
                                     {
@@ -786,7 +795,7 @@ namespace Patcher
                     }
                     this.CustomPatche();
                     this.setStatus("Reborn byl úspěšně opatchován. Můžeš spustit hru.");
-                    this.lblDownPrg.Text = "";
+                    base.Invoke(new MethodInvoker(delegate { this.lblDownPrg.Text = ""; }));
                     this.EnableButton(this.btnStart, true);
                     this.EnableButton(this.btnReplay, true);
                     this.EnableButton(this.btnClose, true);
@@ -858,7 +867,7 @@ namespace Patcher
                 this.EnableButton(this.btnClose, true);
                 this.EnableButton(this.btnSettings, true);
                 this.DoSchranky("Objevil se problém: [" + ex.Message + "] Stacktrace: [" + ex.StackTrace + "]");
-                string text = this.getHtmlHeader() + "\r\n            <h3>Objevil se problém:</h3><font color='red'><b>" + ex.Message + "</b></font><br><br><u>Stacktrace:</u><br/>" + ex.StackTrace + "<br/><br/>Chyba byla zkopírována do schránky. Pokud problém přetrvává i po několika pokusech, nahlaš prosím tento problém na mail <a href='mailto:xander@patcher.example'>xander@patcher.example</a>.";
+                string text = this.getHtmlHeader() + "\r\n            <h3>Objevil se problém:</h3><font color='red'><b>" + WebUtility.HtmlEncode(ex.Message).Replace("&lt;br/&gt;", "<br/>") + "</b></font><br><br><u>Stacktrace:</u><br/>" + ex.StackTrace + "<br/><br/>Chyba byla zkopírována do schránky. Pokud problém přetrvává i po několika pokusech, nahlaš prosím tento problém na mail <a href='mailto:xander@patcher.example'>xander@patcher.example</a>.";
                 this.setBrowserText(text);
                 this.setStatus("Objevil se problém. Nahlaš ho prosím na mail xander@patcher.example");
                 try
@@ -1119,6 +1128,7 @@ namespace Patcher
                     }
                     else
                     {
+                        i -= num;
                         num = 0;
                     }
                     if (!flag && (num == buffer.Length))
@@ -1426,6 +1436,7 @@ namespace Patcher
                     }
                     else
                     {
+                        i -= num;
                         num = 0;
                     }
                     if (num == 5)
@@ -1509,7 +1520,7 @@ namespace Patcher
 
         private void formPatcher_Load(object sender, EventArgs e)
         {
-            this.browser.ObjectForScripting = this;
+            this.browser.ObjectForScripting = new ScriptingObject(this);
         }
 
         private void formPatcher_Shown(object sender, EventArgs e)

@@ -51,7 +51,32 @@ namespace Patcher.Tests
             Make("patch.grf", "b.txt", "b");
             Assert.Equal(1, NewPatcher().PatchFile("patch.grf", "reborn.grf"));
             Assert.Contains("Nelze načíst tabulku souborů z GRF archivu 'reborn.grf'", Log());
+            // A merge or a removal that fails leaves its patch unrecorded, to be tried again.
+            File.WriteAllBytes("rebpatch.inf", BitConverter.GetBytes(3));
+            PatchClient(NewPatcher());
+            Assert.Equal(3, PatchNumber());
+            File.WriteAllBytes("rebpatch.inf", BitConverter.GetBytes(4));
+            PatchClient(NewPatcher());
+            Assert.Equal(4, PatchNumber());
+            // A custom.grf that can't be merged isn't marked as merged.
+            File.SetLastWriteTime("reborn.grf", DateTime.Now.AddHours(-1));
+            Make("custom.grf", "mine.txt", "custom");
+            DateTime written = File.GetLastWriteTime("custom.grf");
+            Assert.Throws<Exception>(() => NewPatcher().CustomPatche());
+            Assert.Equal(written, File.GetLastWriteTime("custom.grf"));
             Assert.Equal(damaged, File.ReadAllBytes("reborn.grf"));
+        }
+
+        [Fact]
+        public void AFailedPatchDownloadIsNotMerged()
+        {
+            NewGame();
+            File.Delete(Path.Combine(Server, "patch.grf"));
+            Make(@"RebornPatch\patch.grf", "stale.txt", "left from an earlier run");
+            PatchClient(NewPatcher());
+            Assert.Contains("Chyba při stahování souboru 'patch.grf'", Log());
+            Assert.Equal(3, PatchNumber());
+            Assert.Empty(Entries("reborn.grf"));
         }
 
         // Writes an archive of the given names and contents, each entry's data deflated.

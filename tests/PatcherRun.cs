@@ -67,6 +67,8 @@ namespace Patcher.Tests
         {
             formPatcher patcher = new formPatcher();
             patcher.root = patcher.fallback = patcher.wc.BaseAddress = Url;
+            // Its window exists, as when the program runs it: the patch thread hands work to it.
+            IntPtr window = patcher.Handle;
             return patcher;
         }
 
