@@ -32,6 +32,9 @@ namespace Patcher.Tests
             {
                 Directory.Delete(Folders, true);
             }
+            // This process connects to the X server before the tests start programs: among their connections the
+            // server sometimes turns a new one away, and Windows Forms would then fail for the whole run.
+            new Control().Dispose();
             Server = NewFolder();
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -86,12 +89,13 @@ namespace Patcher.Tests
 
         // Clicks OK in the dialog whose title matches once it shows, and again until it is gone. The wait holds one
         // connection to the X server (60 s at a time): a flood of short connections makes the server turn some away,
-        // a starting program among them, and the wait itself is tried again when turned away.
+        // a starting program among them, so the wait is tried again when turned away, and the dialog is looked for
+        // twice before it counts as gone.
         public static Process Answer(string title)
         {
             string dialog = " --onlyvisible --name " + title;
             string click = "xdotool search" + dialog + " search --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1";
-            return Start("sh", "-c \"until timeout 60 xdotool search --sync" + dialog + "; do sleep 0.5; done; while xdotool search" + dialog + "; do " + click + "; sleep 0.3; done\"");
+            return Start("sh", "-c \"until timeout 60 xdotool search --sync" + dialog + "; do sleep 0.5; done; while xdotool search" + dialog + " || xdotool search" + dialog + "; do " + click + "; sleep 0.3; done\"");
         }
 
         // Starts Patcher.exe from the game folder, set to the stand-in server, as the README's start command does.

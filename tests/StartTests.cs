@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Xunit;
 using static Patcher.Tests.PatcherRun;
 
@@ -72,6 +73,8 @@ namespace Patcher.Tests
             File.WriteAllBytes("rebpatch.inf", BitConverter.GetBytes(5));
             Process patcher = Program(game);
             Answer("zvukov").WaitForExit(10000);
+            // Lets the patch thread end, as it has long before a user's click.
+            Thread.Sleep(1000);
             WaitFor(() => patcher.HasExited || (Xdo("search --onlyvisible --name \"^Reborn Patcher\" " + action) == 0 && patcher.WaitForExit(500)));
             StopAll();
             return File.Exists("reexe.log") ? File.ReadAllText("reexe.log") : "";
