@@ -149,9 +149,9 @@ namespace Patcher
             }
         }
 
-        private void UpdateCkeck(bool aktualizuj)
+        private void UpdateCheck(bool aktualizuj)
         {
-            UpdateCheckCallback method = new UpdateCheckCallback(this.UpdateCkeck);
+            UpdateCheckCallback method = new UpdateCheckCallback(this.UpdateCheck);
             if (base.InvokeRequired)
             {
                 base.Invoke(method, new object[] { aktualizuj });
@@ -387,7 +387,7 @@ namespace Patcher
             manager.ApplyResources(this.btnClose, "btnClose");
             this.btnClose.Name = "btnClose";
             this.btnClose.UseVisualStyleBackColor = true;
-            this.btnClose.Click += new EventHandler(this.brnClose_Click);
+            this.btnClose.Click += new EventHandler(this.btnClose_Click);
             manager.ApplyResources(this.btnSettings, "btnSettings");
             this.btnSettings.FlatAppearance.BorderColor = Color.FromArgb(0xc0, 0xc0, 0xff);
             this.btnSettings.FlatAppearance.MouseDownBackColor = Color.FromArgb(0xf4, 0xf4, 0xff);
@@ -409,7 +409,7 @@ namespace Patcher
             this.btnReplay.FlatAppearance.MouseOverBackColor = Color.FromArgb(0xde, 0xde, 0xff);
             this.btnReplay.Name = "btnReplay";
             this.btnReplay.UseVisualStyleBackColor = true;
-            this.btnReplay.Click += new EventHandler(this.button1_Click);
+            this.btnReplay.Click += new EventHandler(this.btnReplay_Click);
             manager.ApplyResources(this, "$this");
             base.AutoScaleMode = AutoScaleMode.Font;
             base.Controls.Add(this.btnReplay);
@@ -423,7 +423,7 @@ namespace Patcher
             base.FormBorderStyle = FormBorderStyle.FixedSingle;
             base.MaximizeBox = false;
             base.Name = "formPatcher";
-            base.FormClosing += new FormClosingEventHandler(this.Form1_FormClosing);
+            base.FormClosing += new FormClosingEventHandler(this.formPatcher_FormClosing);
             base.Load += new EventHandler(this.formPatcher_Load);
             base.Shown += new EventHandler(this.formPatcher_Shown);
             this.statusBar.ResumeLayout(false);
@@ -624,7 +624,7 @@ namespace Patcher
                 this.UpdateProgress(100, 100);
                 src.Close();
                 base.Invoke(new MethodInvoker(delegate { this.browser.Navigate("https://patcher.example/index.php"); }));
-                this.UpdateCkeck(this.aktualizuj);
+                this.UpdateCheck(this.aktualizuj);
                 if (num5 == 0)
                 {
                     this.CustomPatche();
@@ -1458,7 +1458,7 @@ namespace Patcher
             return flag;
         }
 
-        private void brnClose_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
             if ((this.ThrMain != null) && this.ThrMain.IsAlive)
             {
@@ -1510,7 +1510,7 @@ namespace Patcher
         {
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void formPatcher_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (this.ThrMain != null)
             {
@@ -1587,7 +1587,7 @@ namespace Patcher
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnReplay_Click(object sender, EventArgs e)
         {
             try
             {
