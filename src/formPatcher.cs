@@ -40,7 +40,7 @@ namespace Patcher
         private ToolStripStatusLabel lblStatus;
         private ProgressBar progBar;
         public string root = ConfigurationManager.AppSettings["root"] ?? "https://patcher.example/";
-        private byte[] settings = new byte[6];
+        private byte[] settings = new byte[SETTINGS_COUNT];
         private StatusStrip statusBar;
         private formSettings setForm;
         public const int SET_ANTISHAKE = 4;
@@ -72,7 +72,7 @@ namespace Patcher
         public formPatcher()
         {
             this.InitializeComponent();
-            base.Text = "Reborn Patcher 2.21 - (c) 2009-2016 Xander, Milo & Orwin, Teodor";
+            base.Text = "Reborn Patcher " + VERSIONS + " - (c) 2009-2016 Xander, Milo & Orwin, Teodor";
             this.wc.BaseAddress = this.root;
             this.wc.Proxy = null;
             this.proxy = WebRequest.DefaultWebProxy;
@@ -441,7 +441,7 @@ namespace Patcher
             {
                 reader = new BinaryReader(new FileStream("rebpatch.inf", FileMode.Open, FileAccess.Read, FileShare.Read));
                 reader.BaseStream.Seek(4L, SeekOrigin.Begin);
-                for (index = 0; index < 6; index++)
+                for (index = 0; index < SETTINGS_COUNT; index++)
                 {
                     try
                     {
@@ -610,7 +610,7 @@ namespace Patcher
                                     throw new Exception("Neznámý atribut v definici patchu. Řádek: " + src.LineNumber + "; sloupec: " + src.LinePosition);
                             }
                         }
-                        if ((item.num <= 0) || ((item.dest_file == null) && (item.type != 4)) || (((item.type == 1) || (item.type == 3)) && (item.patch_file == null)))
+                        if ((item.num <= 0) || ((item.dest_file == null) && (item.type != PATCH_TEXT)) || (((item.type == PATCH_REWRITE) || (item.type == PATCH_PATCH)) && (item.patch_file == null)))
                         {
                             throw new Exception("Chybná definice patche. Řádek: " + src.LineNumber);
                         }
@@ -659,7 +659,7 @@ namespace Patcher
                         {
                             switch (info2.type)
                             {
-                                case 2:
+                                case PATCH_DELETE:
                                     if (File.Exists(info2.dest_file))
                                     {
                                         try
@@ -680,7 +680,7 @@ namespace Patcher
                                     }
                                     break;
 
-                                case 1:
+                                case PATCH_REWRITE:
                                 {
                                     string str3;
                                     if (info2.patch_file.StartsWith("http"))
@@ -718,21 +718,21 @@ namespace Patcher
                                     {
                                         throw new Exception("Nelze zkopírovat soubor '" + this.patchdir + str3 + "' na soubor '" + info2.dest_file + "'. Restartuj počítač, a zkus to znova.");
                                     }
-                                    if (info2.dest_file.Equals("reexe.exe") && (this.settings[4] == 1))
+                                    if (info2.dest_file.Equals("reexe.exe") && (this.settings[SET_ANTISHAKE] == SET_ANTISHAKE_ON))
                                     {
                                         this.setAntishake(true);
                                     }
-                                    if (info2.dest_file.Equals("reexe.exe") && (this.settings[3] == 1))
+                                    if (info2.dest_file.Equals("reexe.exe") && (this.settings[SET_HKCU] == SET_HKCU_HKCU))
                                     {
                                         this.registryPatch("reexe.exe", 2, 1);
                                     }
-                                    if (info2.dest_file.Equals("setup.exe") && (this.settings[3] == 1))
+                                    if (info2.dest_file.Equals("setup.exe") && (this.settings[SET_HKCU] == SET_HKCU_HKCU))
                                     {
                                         this.registryPatch("setup.exe", 2, 1);
                                     }
                                     break;
                                 }
-                                case 3:
+                                case PATCH_PATCH:
                                     if (this.DownloadFile(info2.patch_file, this.patchdir + info2.patch_file) > 0)
                                     {
                                         throw new Exception("Chyba při stahování souboru '" + info2.patch_file + "'");
@@ -765,7 +765,7 @@ namespace Patcher
                                     }
                                     break;
 
-                                case 5:
+                                case PATCH_REMOVE:
                                     try
                                     {
                                         if (this.RemoveFileDirectory(info2.dest_file, info2.patch_file) > 0)
@@ -976,7 +976,7 @@ namespace Patcher
                 this.setStatus("Zálohování přepsaných dat...");
                 byte[] buffer = new byte[fileTable.offset - offset];
                 destin = new FileStream(dest, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                destin.Seek((long) (0x2e + offset), SeekOrigin.Begin);
+                destin.Seek((long) (GRF.HEADER_SIZE + offset), SeekOrigin.Begin);
                 int count = destin.Read(buffer, 0, (int) (fileTable.offset - offset));
                 if (count != (fileTable.offset - offset))
                 {
@@ -1000,8 +1000,8 @@ namespace Patcher
                         this.UpdateProgress(num4, num6);
                     }
                 }
-                writer.BaseStream.SetLength((long) (0x2e + offset));
-                writer.BaseStream.Seek((long) (offset + 0x2e), SeekOrigin.Begin);
+                writer.BaseStream.SetLength((long) (GRF.HEADER_SIZE + offset));
+                writer.BaseStream.Seek((long) (offset + GRF.HEADER_SIZE), SeekOrigin.Begin);
                 foreach (GRFFileInfo info6 in list2)
                 {
                     data = new byte[info6.complen];
@@ -1012,7 +1012,7 @@ namespace Patcher
                         throw new Exception("Chyba při zápisu souboru. GRF bude pravděpodobně poškozen.");
                     }
                     table3.fileinfo[num4] = info6;
-                    table3.fileinfo[num4].offset = ((uint) writer.BaseStream.Position) - 0x2e;
+                    table3.fileinfo[num4].offset = ((uint) writer.BaseStream.Position) - GRF.HEADER_SIZE;
                     writer.Write(data);
                     num4++;
                     if ((num4 % num3) == 0)
@@ -1024,14 +1024,14 @@ namespace Patcher
                 foreach (GRFFileInfo info7 in table2.fileinfo)
                 {
                     data = new byte[info7.complen];
-                    reader.BaseStream.Seek((long) (info7.offset + 0x2e), SeekOrigin.Begin);
+                    reader.BaseStream.Seek((long) (info7.offset + GRF.HEADER_SIZE), SeekOrigin.Begin);
                     count = reader.Read(data, 0, (int) info7.complen);
                     if (count != info7.complen)
                     {
                         throw new Exception("Chyba při zápisu souboru. GRF bude pravděpodobně poškozen.");
                     }
                     table3.fileinfo[num4] = info7;
-                    table3.fileinfo[num4].offset = ((uint) writer.BaseStream.Position) - 0x2e;
+                    table3.fileinfo[num4].offset = ((uint) writer.BaseStream.Position) - GRF.HEADER_SIZE;
                     writer.Write(data);
                     writer.Flush();
                     num4++;
@@ -1043,7 +1043,7 @@ namespace Patcher
                 this.UpdateProgress(100, 100);
                 reader.Close();
                 input.Close();
-                table3.offset = ((uint) writer.BaseStream.Position) - 0x2e;
+                table3.offset = ((uint) writer.BaseStream.Position) - GRF.HEADER_SIZE;
                 writer.Write(GRF.MakeFileTable(table3));
                 writer.Seek(0, SeekOrigin.Begin);
                 writer.Write(GRF.MakeFileHeader((int) table3.offset, table3.fileinfo.Length));
@@ -1210,45 +1210,45 @@ namespace Patcher
             {
                 if (str == "rewrite")
                 {
-                    return 1;
+                    return PATCH_REWRITE;
                 }
                 if (str == "delete")
                 {
-                    return 2;
+                    return PATCH_DELETE;
                 }
                 if (str == "patch")
                 {
-                    return 3;
+                    return PATCH_PATCH;
                 }
                 if (str == "text")
                 {
-                    return 4;
+                    return PATCH_TEXT;
                 }
                 if (str == "remove")
                 {
-                    return 5;
+                    return PATCH_REMOVE;
                 }
             }
-            return -1;
+            return PATCH_INVALID;
         }
 
         private string typeToStr(int type)
         {
             switch (type)
             {
-                case 1:
+                case PATCH_REWRITE:
                     return "rewrite";
 
-                case 2:
+                case PATCH_DELETE:
                     return "delete";
 
-                case 3:
+                case PATCH_PATCH:
                     return "patch";
 
-                case 4:
+                case PATCH_TEXT:
                     return "text";
 
-                case 5:
+                case PATCH_REMOVE:
                     return "remove";
             }
             return "invalid";
@@ -1344,7 +1344,7 @@ namespace Patcher
                 }
                 byte[] buffer = new byte[fileTable.offset - offset];
                 destin = new FileStream(dest, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                destin.Seek((long) (0x2e + offset), SeekOrigin.Begin);
+                destin.Seek((long) (GRF.HEADER_SIZE + offset), SeekOrigin.Begin);
                 int count = destin.Read(buffer, 0, (int) (fileTable.offset - offset));
                 if (count != (fileTable.offset - offset))
                 {
@@ -1364,8 +1364,8 @@ namespace Patcher
                         this.UpdateProgress(num7, length);
                     }
                 }
-                writer.BaseStream.SetLength((long) (0x2e + offset));
-                writer.BaseStream.Seek((long) (offset + 0x2e), SeekOrigin.Begin);
+                writer.BaseStream.SetLength((long) (GRF.HEADER_SIZE + offset));
+                writer.BaseStream.Seek((long) (offset + GRF.HEADER_SIZE), SeekOrigin.Begin);
                 foreach (GRFFileInfo info3 in list2)
                 {
                     data = new byte[info3.complen];
@@ -1376,7 +1376,7 @@ namespace Patcher
                         throw new Exception("Chyba při zápisu souboru. GRF bude pravděpodobně poškozen.");
                     }
                     table2.fileinfo[num7] = info3;
-                    table2.fileinfo[num7].offset = ((uint) writer.BaseStream.Position) - 0x2e;
+                    table2.fileinfo[num7].offset = ((uint) writer.BaseStream.Position) - GRF.HEADER_SIZE;
                     writer.Write(data);
                     num7++;
                     if ((num7 % num5) == 0)
@@ -1386,7 +1386,7 @@ namespace Patcher
                 }
                 stream4.Close();
                 this.UpdateProgress(100, 100);
-                table2.offset = ((uint) writer.BaseStream.Position) - 0x2e;
+                table2.offset = ((uint) writer.BaseStream.Position) - GRF.HEADER_SIZE;
                 writer.Write(GRF.MakeFileTable(table2));
                 writer.Seek(0, SeekOrigin.Begin);
                 writer.Write(GRF.MakeFileHeader((int) table2.offset, table2.fileinfo.Length));
@@ -1606,7 +1606,7 @@ namespace Patcher
         {
             try
             {
-                if (msg.WParam.ToInt32() == 0x1b)
+                if (msg.WParam.ToInt32() == (int) Keys.Escape)
                 {
                     if (this.ThrMain != null)
                     {
@@ -1616,7 +1616,7 @@ namespace Patcher
                 }
                 else
                 {
-                    if (msg.WParam.ToInt32() == 13)
+                    if (msg.WParam.ToInt32() == (int) Keys.Enter)
                     {
                         if (this.btnStart.Enabled)
                         {
