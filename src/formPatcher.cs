@@ -250,7 +250,7 @@ namespace Patcher
                         if (num10 >= 100)
                         {
                             num7 += num10;
-                            if (num7 >= 0x3e8)
+                            if (num7 >= 1000)
                             {
                                 bps = ((int) writer.BaseStream.Length - num6) / num10;
                                 num7 = 0;
@@ -263,7 +263,7 @@ namespace Patcher
                             }
                             if (contentLength > 0)
                             {
-                                this.UpdateDownloadProgress(((int) writer.BaseStream.Length) / 0x400, contentLength / 0x400, bps);
+                                this.UpdateDownloadProgress(((int) writer.BaseStream.Length) / 1024, contentLength / 1024, bps);
                             }
                         }
                     }
@@ -509,8 +509,7 @@ namespace Patcher
                     int num3 = 0;
                     foreach (string str in commandLineArgs)
                     {
-                        int num4 = string.Compare(str, "-vyvoj");
-                        if (num4 == 0)
+                        if (string.Compare(str, "-vyvoj") == 0)
                         {
                             num3 = 1;
                         }
@@ -873,7 +872,7 @@ namespace Patcher
                 try
                 {
                     StreamWriter writer = File.AppendText("Reborn.log");
-                    writer.WriteLine(string.Concat(new object[] { DateTime.Now, ": Objevil se problém: [", ex.Message, "] Stacktrace: [", ex.StackTrace, "] Zdroj: [", ex.Source, "]" }));
+                    writer.WriteLine(DateTime.Now + ": Objevil se problém: [" + ex.Message + "] Stacktrace: [" + ex.StackTrace + "] Zdroj: [" + ex.Source + "]");
                     writer.Close();
                 }
                 catch
@@ -889,8 +888,7 @@ namespace Patcher
 
         public int PatchFile(string source, string dest)
         {
-            int num;
-            int num2 = 0;
+            int num = 0;
             FileStream destin = null;
             BinaryWriter writer = null;
             BinaryReader reader = null;
@@ -976,7 +974,7 @@ namespace Patcher
                 this.setStatus("Zálohování přepsaných dat...");
                 byte[] buffer = new byte[fileTable.offset - offset];
                 destin = new FileStream(dest, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                destin.Seek((long) (GRF.HEADER_SIZE + offset), SeekOrigin.Begin);
+                destin.Seek(GRF.HEADER_SIZE + offset, SeekOrigin.Begin);
                 int count = destin.Read(buffer, 0, (int) (fileTable.offset - offset));
                 if (count != (fileTable.offset - offset))
                 {
@@ -1000,12 +998,12 @@ namespace Patcher
                         this.UpdateProgress(num4, num6);
                     }
                 }
-                writer.BaseStream.SetLength((long) (GRF.HEADER_SIZE + offset));
-                writer.BaseStream.Seek((long) (offset + GRF.HEADER_SIZE), SeekOrigin.Begin);
+                writer.BaseStream.SetLength(GRF.HEADER_SIZE + offset);
+                writer.BaseStream.Seek(offset + GRF.HEADER_SIZE, SeekOrigin.Begin);
                 foreach (GRFFileInfo info6 in list2)
                 {
                     data = new byte[info6.complen];
-                    stream4.Seek((long) (info6.offset - offset), SeekOrigin.Begin);
+                    stream4.Seek(info6.offset - offset, SeekOrigin.Begin);
                     count = stream4.Read(data, 0, (int) info6.complen);
                     if (count != info6.complen)
                     {
@@ -1024,7 +1022,7 @@ namespace Patcher
                 foreach (GRFFileInfo info7 in table2.fileinfo)
                 {
                     data = new byte[info7.complen];
-                    reader.BaseStream.Seek((long) (info7.offset + GRF.HEADER_SIZE), SeekOrigin.Begin);
+                    reader.BaseStream.Seek(info7.offset + GRF.HEADER_SIZE, SeekOrigin.Begin);
                     count = reader.Read(data, 0, (int) info7.complen);
                     if (count != info7.complen)
                     {
@@ -1047,13 +1045,11 @@ namespace Patcher
                 writer.Write(GRF.MakeFileTable(table3));
                 writer.Seek(0, SeekOrigin.Begin);
                 writer.Write(GRF.MakeFileHeader((int) table3.offset, table3.fileinfo.Length));
-                num = num2;
             }
             catch (Exception exception)
             {
                 this.ProcessException(exception);
-                num2 = 1;
-                num = num2;
+                num = 1;
             }
             finally
             {
@@ -1136,7 +1132,7 @@ namespace Patcher
                         flag = true;
                         num = 0;
                         num6 = (i - buffer.Length) + 1;
-                        stream2.Seek((long) num6, SeekOrigin.Begin);
+                        stream2.Seek(num6, SeekOrigin.Begin);
                         stream2.Write(buffer2, 0, buffer2.Length);
                     }
                 }
@@ -1205,26 +1201,25 @@ namespace Patcher
 
         private int typeToInt(string type)
         {
-            string str;
-            if ((str = type) != null)
+            if (type != null)
             {
-                if (str == "rewrite")
+                if (type == "rewrite")
                 {
                     return PATCH_REWRITE;
                 }
-                if (str == "delete")
+                if (type == "delete")
                 {
                     return PATCH_DELETE;
                 }
-                if (str == "patch")
+                if (type == "patch")
                 {
                     return PATCH_PATCH;
                 }
-                if (str == "text")
+                if (type == "text")
                 {
                     return PATCH_TEXT;
                 }
-                if (str == "remove")
+                if (type == "remove")
                 {
                     return PATCH_REMOVE;
                 }
@@ -1269,7 +1264,7 @@ namespace Patcher
                 }
                 else
                 {
-                    this.lblDownPrg.Text = string.Format("{0} / {1} kB ({2} kB/s)", new object[] { read, total, speed });
+                    this.lblDownPrg.Text = string.Format("{0} / {1} kB ({2} kB/s)", read, total, speed);
                 }
                 this.progBar.Maximum = total;
                 this.progBar.Value = read;
@@ -1292,8 +1287,7 @@ namespace Patcher
 
         public int RemoveFileDirectory(string dest, string filename)
         {
-            int num;
-            int num8 = 0;
+            int num = 0;
             FileStream destin = null;
             BinaryWriter writer = null;
             MemoryStream stream4 = null;
@@ -1344,7 +1338,7 @@ namespace Patcher
                 }
                 byte[] buffer = new byte[fileTable.offset - offset];
                 destin = new FileStream(dest, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                destin.Seek((long) (GRF.HEADER_SIZE + offset), SeekOrigin.Begin);
+                destin.Seek(GRF.HEADER_SIZE + offset, SeekOrigin.Begin);
                 int count = destin.Read(buffer, 0, (int) (fileTable.offset - offset));
                 if (count != (fileTable.offset - offset))
                 {
@@ -1364,12 +1358,12 @@ namespace Patcher
                         this.UpdateProgress(num7, length);
                     }
                 }
-                writer.BaseStream.SetLength((long) (GRF.HEADER_SIZE + offset));
-                writer.BaseStream.Seek((long) (offset + GRF.HEADER_SIZE), SeekOrigin.Begin);
+                writer.BaseStream.SetLength(GRF.HEADER_SIZE + offset);
+                writer.BaseStream.Seek(offset + GRF.HEADER_SIZE, SeekOrigin.Begin);
                 foreach (GRFFileInfo info3 in list2)
                 {
                     data = new byte[info3.complen];
-                    stream4.Seek((long) (info3.offset - offset), SeekOrigin.Begin);
+                    stream4.Seek(info3.offset - offset, SeekOrigin.Begin);
                     count = stream4.Read(data, 0, (int) info3.complen);
                     if (count != info3.complen)
                     {
@@ -1390,13 +1384,11 @@ namespace Patcher
                 writer.Write(GRF.MakeFileTable(table2));
                 writer.Seek(0, SeekOrigin.Begin);
                 writer.Write(GRF.MakeFileHeader((int) table2.offset, table2.fileinfo.Length));
-                num = num8;
             }
             catch (Exception exception)
             {
                 this.ProcessException(exception);
-                num8 = 1;
-                num = num8;
+                num = 1;
             }
             finally
             {
@@ -1443,7 +1435,7 @@ namespace Patcher
                     {
                         num = 0;
                         num2++;
-                        stream2.Seek((long) (i - 3), SeekOrigin.Begin);
+                        stream2.Seek(i - 3, SeekOrigin.Begin);
                         stream2.WriteByte(replacebyte);
                     }
                 }
@@ -1527,7 +1519,6 @@ namespace Patcher
         {
             try
             {
-                Environment.GetCommandLineArgs();
                 this.lblStatus.Text = "";
                 try
                 {
