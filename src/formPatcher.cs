@@ -83,15 +83,15 @@ namespace Patcher
             if (File.Exists("custom.grf"))
             {
                 string[] commandLineArgs = Environment.GetCommandLineArgs();
-                int num = 0;
+                int custom = 0;
                 foreach (string str in commandLineArgs)
                 {
                     if (string.Compare(str, "-custom") == 0)
                     {
-                        num = 1;
+                        custom = 1;
                     }
                 }
-                if ((num == 1) || (File.GetCreationTime("custom.grf") > File.GetLastWriteTime("reborn.grf")) || (File.GetLastWriteTime("custom.grf") < File.GetLastWriteTime("reborn.grf")))
+                if ((custom == 1) || (File.GetCreationTime("custom.grf") > File.GetLastWriteTime("reborn.grf")) || (File.GetLastWriteTime("custom.grf") < File.GetLastWriteTime("reborn.grf")))
                 {
                     try
                     {
@@ -114,7 +114,7 @@ namespace Patcher
                     {
                         throw new Exception("Nelze spojit GRF soubor 'custom.grf' do 'reborn.grf'");
                     }
-                    if (num == 1)
+                    if (custom == 1)
                     {
                         try
                         {
@@ -484,16 +484,16 @@ namespace Patcher
             XmlTextReader src = null;
             try
             {
-                int offset = 0;
+                int lastPatch = 0;
                 try
                 {
                     br = new BinaryReader(new FileStream("rebpatch.inf", FileMode.Open, FileAccess.Read, FileShare.Read));
-                    offset = br.ReadInt32();
+                    lastPatch = br.ReadInt32();
                     br.Close();
                 }
                 catch (Exception)
                 {
-                    offset = 0;
+                    lastPatch = 0;
                 }
                 this.setStatus("Informace staženy. Načítám nové patche..");
                 if (new ManagementObjectSearcher("Select ProductName from Win32_SoundDevice").Get().Count == 0)
@@ -502,20 +502,20 @@ namespace Patcher
                 }
                 this.LoadSettings();
                 byte[] array = new byte[1];
-                bool flag = false;
+                bool useFallback = false;
                 try
                 {
                     string[] commandLineArgs = Environment.GetCommandLineArgs();
-                    int num3 = 0;
+                    int development = 0;
                     foreach (string str in commandLineArgs)
                     {
                         if (string.Compare(str, "-vyvoj") == 0)
                         {
-                            num3 = 1;
+                            development = 1;
                         }
                     }
                     this.setStatus("Stahování XML souboru s aktualizacemi...");
-                    if (num3 == 1)
+                    if (development == 1)
                     {
                         array = this.wc.DownloadData("patch-vyvoj.xml");
                     }
@@ -527,9 +527,9 @@ namespace Patcher
                 }
                 catch (Exception)
                 {
-                    flag = true;
+                    useFallback = true;
                 }
-                if (flag)
+                if (useFallback)
                 {
                     this.wc.BaseAddress = this.fallback;
                     this.root = this.fallback;
@@ -548,7 +548,7 @@ namespace Patcher
                 src = new XmlTextReader(input);
                 src.XmlResolver = null;
                 List<PatchInfo> list = new List<PatchInfo>();
-                int num5 = 0;
+                int newPatches = 0;
                 float result = 0f;
                 while (src.Read())
                 {
@@ -556,8 +556,8 @@ namespace Patcher
                     {
                         continue;
                     }
-                    string str2 = src.Name.ToLower();
-                    if (str2 == "patch_definition")
+                    string element = src.Name.ToLower();
+                    if (element == "patch_definition")
                     {
                         while (src.MoveToNextAttribute())
                         {
@@ -578,7 +578,7 @@ namespace Patcher
                             }
                         }
                     }
-                    else if (str2 == "patch")
+                    else if (element == "patch")
                     {
                         PatchInfo item = new PatchInfo();
                         while (src.MoveToNextAttribute())
@@ -614,9 +614,9 @@ namespace Patcher
                             throw new Exception("Chybná definice patche. Řádek: " + src.LineNumber);
                         }
                         list.Add(item);
-                        if (item.num > offset)
+                        if (item.num > lastPatch)
                         {
-                            num5++;
+                            newPatches++;
                         }
                     }
                 }
@@ -624,7 +624,7 @@ namespace Patcher
                 src.Close();
                 base.Invoke(new MethodInvoker(delegate { this.browser.Navigate("https://patcher.example/index.php"); }));
                 this.UpdateCheck(this.aktualizuj);
-                if (num5 == 0)
+                if (newPatches == 0)
                 {
                     this.CustomPatche();
                     this.setStatus("Žádné nové patche k dispozici. Můžeš spustit hru!");
@@ -654,7 +654,7 @@ namespace Patcher
                     this.EnableButton(this.btnSettings, false);
                     foreach (PatchInfo info2 in list)
                     {
-                        if (info2.num > offset)
+                        if (info2.num > lastPatch)
                         {
                             switch (info2.type)
                             {
@@ -681,22 +681,22 @@ namespace Patcher
 
                                 case PATCH_REWRITE:
                                 {
-                                    string str3;
+                                    string fileName;
                                     if (info2.patch_file.StartsWith("http"))
                                     {
-                                        str3 = info2.patch_file.Substring(info2.patch_file.LastIndexOf('/'));
+                                        fileName = info2.patch_file.Substring(info2.patch_file.LastIndexOf('/'));
                                     }
                                     else
                                     {
-                                        str3 = info2.patch_file;
+                                        fileName = info2.patch_file;
                                     }
-                                    if (this.DownloadFile(info2.patch_file, this.patchdir + str3) > 0)
+                                    if (this.DownloadFile(info2.patch_file, this.patchdir + fileName) > 0)
                                     {
                                         throw new Exception("Chyba při stahování souboru '" + info2.patch_file + "'");
                                     }
-                                    if (!File.Exists(this.patchdir + str3))
+                                    if (!File.Exists(this.patchdir + fileName))
                                     {
-                                        throw new Exception("Nenalezen soubor '" + this.patchdir + str3 + "' - asi se nestáhl správně.");
+                                        throw new Exception("Nenalezen soubor '" + this.patchdir + fileName + "' - asi se nestáhl správně.");
                                     }
                                     if (File.Exists(info2.dest_file))
                                     {
@@ -711,11 +711,11 @@ namespace Patcher
                                     }
                                     try
                                     {
-                                        File.Copy(this.patchdir + str3, info2.dest_file);
+                                        File.Copy(this.patchdir + fileName, info2.dest_file);
                                     }
                                     catch
                                     {
-                                        throw new Exception("Nelze zkopírovat soubor '" + this.patchdir + str3 + "' na soubor '" + info2.dest_file + "'. Restartuj počítač, a zkus to znova.");
+                                        throw new Exception("Nelze zkopírovat soubor '" + this.patchdir + fileName + "' na soubor '" + info2.dest_file + "'. Restartuj počítač, a zkus to znova.");
                                     }
                                     if (info2.dest_file.Equals("reexe.exe") && (this.settings[SET_ANTISHAKE] == SET_ANTISHAKE_ON))
                                     {
@@ -778,12 +778,12 @@ namespace Patcher
                                     }
                                     break;
                             }
-                            offset = info2.num;
+                            lastPatch = info2.num;
                             try
                             {
                                 stream2 = new FileStream("rebpatch.inf", FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
                                 stream2.Seek(0L, SeekOrigin.Begin);
-                                stream2.Write(BitConverter.GetBytes(offset), 0, 4);
+                                stream2.Write(BitConverter.GetBytes(lastPatch), 0, 4);
                                 stream2.Close();
                             }
                             catch (Exception exception)
