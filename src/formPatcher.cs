@@ -240,23 +240,23 @@ namespace Patcher
                     writer = new BinaryWriter(output);
                     int count = 0;
                     byte[] buffer = new byte[0x1000];
-                    int num5 = Environment.TickCount;
-                    int num6 = 0;
-                    int num7 = 0;
+                    int lastTick = Environment.TickCount;
+                    int lastLength = 0;
+                    int speedTime = 0;
                     while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         writer.Write(buffer, 0, count);
-                        int num10 = Environment.TickCount - num5;
-                        if (num10 >= 100)
+                        int elapsed = Environment.TickCount - lastTick;
+                        if (elapsed >= 100)
                         {
-                            num7 += num10;
-                            if (num7 >= 1000)
+                            speedTime += elapsed;
+                            if (speedTime >= 1000)
                             {
-                                bps = ((int) writer.BaseStream.Length - num6) / num10;
-                                num7 = 0;
+                                bps = ((int) writer.BaseStream.Length - lastLength) / elapsed;
+                                speedTime = 0;
                             }
-                            num5 = Environment.TickCount;
-                            num6 = (int) writer.BaseStream.Length;
+                            lastTick = Environment.TickCount;
+                            lastLength = (int) writer.BaseStream.Length;
                             if (bps > (buffer.Length / 50))
                             {
                                 buffer = new byte[bps * 100];
@@ -1081,16 +1081,16 @@ namespace Patcher
         {
             try
             {
-                byte[] buffer;
-                byte[] buffer2;
+                byte[] pattern;
+                byte[] replacement;
                 if (enable)
                 {
-                    buffer = new byte[] { 
+                    pattern = new byte[] { 
                         0xd9, 0x44, 0x24, 4, 0xd9, 0x59, 4, 0xd9, 0x44, 0x24, 12, 0xd9, 0x59, 12, 0xd9, 0x44, 
                         0x24, 8, 0xd9, 0x59, 8, 0xc2, 12, 0, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 
                         0x8b, 0x44, 0x24, 4
                      };
-                    buffer2 = new byte[] { 
+                    replacement = new byte[] { 
                         0xc2, 12, 0, 0x90, 0xd9, 0x59, 4, 0xd9, 0x44, 0x24, 12, 0xd9, 0x59, 12, 0xd9, 0x44, 
                         0x24, 8, 0xd9, 0x59, 8, 0xc2, 12, 0, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 
                         0xc2, 20, 0, 0x90
@@ -1098,12 +1098,12 @@ namespace Patcher
                 }
                 else
                 {
-                    buffer2 = new byte[] { 
+                    replacement = new byte[] { 
                         0xd9, 0x44, 0x24, 4, 0xd9, 0x59, 4, 0xd9, 0x44, 0x24, 12, 0xd9, 0x59, 12, 0xd9, 0x44, 
                         0x24, 8, 0xd9, 0x59, 8, 0xc2, 12, 0, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 
                         0x8b, 0x44, 0x24, 4
                      };
-                    buffer = new byte[] { 
+                    pattern = new byte[] { 
                         0xc2, 12, 0, 0x90, 0xd9, 0x59, 4, 0xd9, 0x44, 0x24, 12, 0xd9, 0x59, 12, 0xd9, 0x44, 
                         0x24, 8, 0xd9, 0x59, 8, 0xc2, 12, 0, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 0xcc, 
                         0xc2, 20, 0, 0x90
@@ -1111,14 +1111,14 @@ namespace Patcher
                 }
                 FileStream input = new FileStream("reexe.exe", FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                 BufferedStream stream2 = new BufferedStream(input);
-                byte[] buffer5 = new byte[stream2.Length];
+                byte[] buffer = new byte[stream2.Length];
                 int num = 0;
-                int num6 = 0;
+                int start = 0;
                 bool flag = false;
-                int num2 = stream2.Read(buffer5, 0, buffer5.Length);
-                for (int i = 0; i < num2; i++)
+                int length = stream2.Read(buffer, 0, buffer.Length);
+                for (int i = 0; i < length; i++)
                 {
-                    if (buffer5[i] == buffer[num])
+                    if (buffer[i] == pattern[num])
                     {
                         num++;
                     }
@@ -1127,13 +1127,13 @@ namespace Patcher
                         i -= num;
                         num = 0;
                     }
-                    if (!flag && (num == buffer.Length))
+                    if (!flag && (num == pattern.Length))
                     {
                         flag = true;
                         num = 0;
-                        num6 = (i - buffer.Length) + 1;
-                        stream2.Seek(num6, SeekOrigin.Begin);
-                        stream2.Write(buffer2, 0, buffer2.Length);
+                        start = (i - pattern.Length) + 1;
+                        stream2.Seek(start, SeekOrigin.Begin);
+                        stream2.Write(replacement, 0, replacement.Length);
                     }
                 }
                 stream2.Close();
@@ -1417,12 +1417,12 @@ namespace Patcher
                 BufferedStream stream2 = new BufferedStream(stream);
                 byte[] buffer = new byte[stream2.Length];
                 int num = 0;
-                int num2 = 0;
-                byte[] buffer2 = new byte[] { 0x68, searchbyte, 0, 0, 0x80 };
-                int num3 = stream2.Read(buffer, 0, buffer.Length);
-                for (int i = 0; i < num3; i++)
+                int replaced = 0;
+                byte[] pattern = new byte[] { 0x68, searchbyte, 0, 0, 0x80 };
+                int length = stream2.Read(buffer, 0, buffer.Length);
+                for (int i = 0; i < length; i++)
                 {
-                    if (buffer[i] == buffer2[num])
+                    if (buffer[i] == pattern[num])
                     {
                         num++;
                     }
@@ -1434,13 +1434,13 @@ namespace Patcher
                     if (num == 5)
                     {
                         num = 0;
-                        num2++;
+                        replaced++;
                         stream2.Seek(i - 3, SeekOrigin.Begin);
                         stream2.WriteByte(replacebyte);
                     }
                 }
                 stream2.Close();
-                flag = num2 > 0;
+                flag = replaced > 0;
             }
             catch (Exception exception)
             {
